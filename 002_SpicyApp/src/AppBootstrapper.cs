@@ -6,6 +6,7 @@ using ReactiveUI;
 using Spicy.App.Services;
 using Spicy.App.ViewModels;
 using Splat;
+using LogLevel = Meltezo.Common.Services.LogLevel;
 using System.Collections.Generic;
 using System.Reflection;
 

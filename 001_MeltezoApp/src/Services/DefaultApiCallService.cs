@@ -11,6 +11,8 @@ using Meltezo.App.Resources;
 using Meltezo.Common;
 using Meltezo.Common.Http;
 using Meltezo.Common.Services;
+using Splat;
+using LogLevel = Meltezo.Common.Services.LogLevel;
 using Newtonsoft.Json;
 using ReactiveUI;
 using Xamarin.Essentials;
@@ -43,9 +45,9 @@ namespace Meltezo.App.Services
             IApiRouteProvider apiRouteProvider = null,
             IHttpClientFactoryService httpClientFactoryService = null) : base(tracker)
         {
-            HttpClientFactory = httpClientFactoryService ?? Splat.Locator.CurrentMutable.GetService<IHttpClientFactoryService>();
-            AccountService = accountService ?? Splat.Locator.CurrentMutable.GetService<IAccountService>();
-            ApiRouteProvider = apiRouteProvider ?? Splat.Locator.CurrentMutable.GetService<IApiRouteProvider>();
+            HttpClientFactory = httpClientFactoryService ?? Splat.Locator.Current.GetService<IHttpClientFactoryService>();
+            AccountService = accountService ?? Splat.Locator.Current.GetService<IAccountService>();
+            ApiRouteProvider = apiRouteProvider ?? Splat.Locator.Current.GetService<IApiRouteProvider>();
 
             ApiBaseUrl = ApiRouteProvider.ApiBaseUrl;
             ApiPingUrl = ApiBaseUrl + ApiRouteProvider.ApiPingPath;

@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using Meltezo.App.Models;
 using Meltezo.Common;
 using Meltezo.Common.Services;
+using Splat;
+using LogLevel = Meltezo.Common.Services.LogLevel;
 using Xamarin.Essentials;
 
 namespace Meltezo.App.Services
@@ -55,8 +57,8 @@ namespace Meltezo.App.Services
             IApiCallService apiCallService = null,
             ITracker tracker = null) : base(tracker)
         {
-            _accountService = accountService ?? Splat.Locator.CurrentMutable.GetService<IAccountService>();
-            _apiCallService = apiCallService ?? Splat.Locator.CurrentMutable.GetService<IApiCallService>();
+            _accountService = accountService ?? Splat.Locator.Current.GetService<IAccountService>();
+            _apiCallService = apiCallService ?? Splat.Locator.Current.GetService<IApiCallService>();
         }
 
         public async Task<OperationResult<string>> RegisterInstallationAsync(InstallationRegistrationModel installationRegistration)

@@ -19,7 +19,7 @@ namespace Meltezo.App.ViewModels
         protected BaseApiCallViewModel(IApiCallService apiCallService = null, IAppConstants appConstants = null, INotificator notificator = null, ITracker tracker = null, IScreen hostScreen = null) : base(appConstants, notificator, tracker, hostScreen)
         {
             // Falls back to the locator when no service is injected.
-            ApiCallService = apiCallService ?? Locator.CurrentMutable.GetService<IApiCallService>();
+            ApiCallService = apiCallService ?? Locator.Current.GetService<IApiCallService>();
         }
         
         /// <summary>

@@ -23,8 +23,8 @@ namespace Meltezo.App.ViewModels
         {
             // Injected values win; otherwise both are resolved from the locator, and AppConstants
             // must be non-null before activation because its key is read there.
-            AppConstants = appConstants ?? Locator.CurrentMutable.GetService<IAppConstants>();
-            Notificator = notificator ?? Locator.CurrentMutable.GetService<INotificator>();
+            AppConstants = appConstants ?? Locator.Current.GetService<IAppConstants>();
+            Notificator = notificator ?? Locator.Current.GetService<INotificator>();
 
             this.WhenActivated(disposables =>
             {

@@ -10,7 +10,7 @@ namespace Meltezo.App.ViewModels
     /// <summary>
     /// Common routing, activation, loading and message state for screens.
     /// </summary>
-    public abstract class BaseReactiveViewModel : ReactiveObject, ISupportsActivation, IRoutableViewModel
+    public abstract class BaseReactiveViewModel : ReactiveObject, IActivatableViewModel, IRoutableViewModel
     {
         protected readonly ViewModelActivator ViewModelActivator = new ViewModelActivator();
         public ViewModelActivator Activator => ViewModelActivator;
@@ -19,7 +19,7 @@ namespace Meltezo.App.ViewModels
         protected BaseReactiveViewModel(IScreen hostScreen = null)
         {
             // Without an injected screen, uses the IScreen the bootstrapper registered.
-            HostScreen = hostScreen ?? Locator.CurrentMutable.GetService<IScreen>();
+            HostScreen = hostScreen ?? Locator.Current.GetService<IScreen>();
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using Meltezo.Common;
 using Meltezo.Common.Services;
 using ReactiveUI;
 using Splat;
+using LogLevel = Meltezo.Common.Services.LogLevel;
 
 namespace Meltezo.App.ViewModels
 {
@@ -18,7 +19,7 @@ namespace Meltezo.App.ViewModels
             IScreen hostScreen = null) : base(hostScreen)
         {
             // Falls back to the Splat locator when no tracker is passed in.
-            Tracker = tracker ?? Locator.CurrentMutable.GetService<ITracker>();
+            Tracker = tracker ?? Locator.Current.GetService<ITracker>();
         }
 
         protected virtual async Task<OperationResult<TData>> DoStuffSafely<TData>(
@@ -83,7 +84,7 @@ namespace Meltezo.App.ViewModels
                         var recovery = await Interactions.Interactions.Errors.Handle(result).SubscribeOn(RxApp.MainThreadScheduler);
                         switch (recovery)
                         {
-                            case Interactions.ErrorRecoveryOption.RetryOperation:
+                            case Interactions.ErrorRecoveryOption.Retry:
                                 // The same task instance is awaited again, so a retry never reruns
                                 // the operation; a completed task just yields the same result,
                                 // which will show the error prompt again.

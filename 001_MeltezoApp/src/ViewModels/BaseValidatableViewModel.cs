@@ -22,10 +22,10 @@ namespace Meltezo.App.ViewModels
             IScreen hostScreen = null) : base(appConstants, notificator, tracker, hostScreen)
         {
             Validator = new ValidationHelper();
-            // Rules are added on every activation, so an override should clear or guard against
-            // duplicate rules.
+            // Rules are added again on every activation, so the earlier ones are cleared first.
             this.WhenActivated((CompositeDisposable disposable) =>
             {
+                Validator.RemoveAllRules();
                 InitializeValidationRules();
             });
         }

@@ -139,7 +139,7 @@ namespace Spicy.App.DesignTime
         /// <summary>
         /// Neither event is ever raised by this class.
         /// </summary>
-        public event ReactiveUI.PropertyChangingEventHandler PropertyChanging;
+        public event System.ComponentModel.PropertyChangingEventHandler PropertyChanging;
         public event PropertyChangedEventHandler PropertyChanged;
     }
 }

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -89,7 +90,7 @@ namespace Spicy.App.Services
         public GameService(SQLiteAsyncDatabase database = null)
         {
             // When no database is passed in, it is resolved from the Splat locator.
-            _database = database ?? Locator.CurrentMutable.GetService<SQLiteAsyncDatabase>();
+            _database = database ?? Locator.Current.GetService<SQLiteAsyncDatabase>();
             _participantsRepository = new SQLiteRepository<Participant>(_database);
             _tasksRepository = new SQLiteRepository<GameTask>(_database);
 

@@ -81,7 +81,7 @@ namespace Spicy.App.Services
         IObservable<IReactivePropertyChangedEventArgs<IReactiveObject>> Changing { get; }
         IObservable<IReactivePropertyChangedEventArgs<IReactiveObject>> Changed { get; }
         IObservable<Exception> ThrownExceptions { get; }
-        event ReactiveUI.PropertyChangingEventHandler PropertyChanging;
+        event System.ComponentModel.PropertyChangingEventHandler PropertyChanging;
         event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// Implementations own their subscriptions and timers, which this call is meant to release.

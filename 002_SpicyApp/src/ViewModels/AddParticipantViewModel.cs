@@ -29,12 +29,12 @@ namespace Spicy.App.ViewModels
             new SwitchItem<Gender>
             {
                 Text = "Woman",
-                Value = Gender.Female
+                Value = Models.Gender.Female
             },
             new SwitchItem<Gender>
             {
                 Text = "Man",
-                Value = Gender.Male
+                Value = Models.Gender.Male
             }
         };
 

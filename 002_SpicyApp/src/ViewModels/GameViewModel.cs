@@ -30,7 +30,7 @@ namespace Spicy.App.ViewModels
 		public GameViewModel(IGameService gameService = null)
 		{
 			// The injected service wins; otherwise it is resolved from the Splat locator.
-			GameService = gameService ?? Splat.Locator.CurrentMutable.GetService<IGameService>();
+			GameService = gameService ?? Splat.Locator.Current.GetService<IGameService>();
 
 			// Setup runs again on every activation, and everything added to the disposable is
 			// released on deactivation.

@@ -45,7 +45,7 @@ namespace Spicy.App.ViewModels
         {
             _redirectToAddIfEmpty = redirectToAddIfEmpty;
             // With no service passed in, the one registered in Splat's locator is used.
-            GameService = gameService ?? Locator.CurrentMutable.GetService<IGameService>();
+            GameService = gameService ?? Locator.Current.GetService<IGameService>();
 
             this.WhenActivated(WhenActivatedExecute);
         }

@@ -5,7 +5,6 @@ using ReactiveUI.XamForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Spicy.App.ViewModels;
-using Meltezo.App.Behaviors;
 using Meltezo.App.Views;
 using System.Threading.Tasks;
 using System.Reactive.Disposables;
@@ -72,7 +71,7 @@ namespace Spicy.App.Views
                 .DisposeWith(disposable);
 
             // Play controls visibility
-            this.OneWayBind(ViewModel, x => x.CurrentTurn.Status, x => x.ButtonStart.IsVisible, x => x == TurnStatus.NotStarted || x == TurnStatus.Paused).DisposeWith(disposable);
+            this.OneWayBind(ViewModel, x => x.CurrentTurn.Status, x => x.ButtonStart.IsVisible, x => x == TurnStatus.Pending || x == TurnStatus.Paused).DisposeWith(disposable);
             // The three status bindings keep at most one of Start, Pause and Next visible, since
             // all three share the same grid cell.
             this.OneWayBind(ViewModel, x => x.CurrentTurn.Status, x => x.ButtonPause.IsVisible, x => x == TurnStatus.Running).DisposeWith(disposable);

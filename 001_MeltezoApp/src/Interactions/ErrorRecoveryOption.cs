@@ -1,0 +1,8 @@
+namespace Meltezo.App.Interactions
+{
+    public enum ErrorRecoveryOption
+    {
+        Retry,
+        Abort
+    }
+}

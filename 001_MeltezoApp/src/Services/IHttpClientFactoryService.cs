@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace Meltezo.App.Services
+{
+    public interface IHttpClientFactoryService
+    {
+        HttpClient GetHttpClient(string baseUrl);
+    }
+}

@@ -551,6 +551,7 @@ namespace Spicy.App.Services
                 _turns.RemoveRange(0, _turns.Count);
             }
             CurrentLevel = 0;
+            _turnsAtCurrentLevel = 0;
         }
 
         public Turn DoChangeLevel(int delta)

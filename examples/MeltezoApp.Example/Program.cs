@@ -46,7 +46,7 @@ namespace MeltezoApp.Example
             // The Xamarin.Auth account store.
             var authAccounts = new DefaultAuthAccountService("Spicy", "token");
             authAccounts.SaveAccountToken("fox@example.com", "auth-token");
-            Console.WriteLine($"Auth account after save: {Describe(authAccounts.GetCurrentAccount())}");
+            Console.WriteLine($"Auth account after save: {Describe(authAccounts.GetCurrentAccount())}, IsAuthenticated={authAccounts.IsAuthenticated()}");
             authAccounts.ClearAccount();
             Console.WriteLine($"Auth account after ClearAccount: {Describe(authAccounts.GetCurrentAccount())}, IsAuthenticated={authAccounts.IsAuthenticated()}");
 

@@ -49,18 +49,10 @@ namespace ApiServer
                 return;
             }
 
-            var answer = new
-            {
-                IsError = false,
-                Message = (string)null,
-                IsAuthorizationError = false,
-                Data = Describe(request),
-            };
+            var answer = new { IsError = false, Message = (string)null, IsAuthorizationError = false, Data = Describe(request) };
             var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer));
             response.ContentType = "application/json; charset=utf-8";
-            response.ContentLength64 = bytes.Length;
-            response.OutputStream.Write(bytes, 0, bytes.Length);
-            response.Close();
+            response.Close(bytes, false);
         }
 
         /// <summary>
@@ -80,12 +72,10 @@ namespace ApiServer
                 body = buffer.ToArray();
             }
 
-            string content;
             var contentType = request.ContentType ?? "";
-            if (contentType.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase))
-                content = "image=" + (ImagePartSize(body, contentType)?.ToString() ?? "missing") + " bytes";
-            else
-                content = "body=" + (body.Length == 0 ? "none" : Encoding.UTF8.GetString(body));
+            var content = contentType.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase)
+                ? "image=" + (ImagePartSize(body, contentType)?.ToString() ?? "missing") + " bytes"
+                : "body=" + (body.Length == 0 ? "none" : Encoding.UTF8.GetString(body));
 
             return $"{request.HttpMethod} {request.Url.PathAndQuery} token={token} {content}";
         }
@@ -102,8 +92,7 @@ namespace ApiServer
 
             // Latin1 maps each byte to one char, so string positions are byte positions.
             var text = Encoding.Latin1.GetString(body);
-            var parts = text.Split("--" + boundary);
-            foreach (var part in parts.Skip(1))
+            foreach (var part in text.Split("--" + boundary).Skip(1))
             {
                 var headerEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
                 if (headerEnd < 0) continue;

@@ -46,7 +46,7 @@ namespace Spicy.Tests.Spicy
         private static string Run(PhoneHost host, params string[] commands)
         {
             string screen = null;
-            foreach (var command in commands) { screen = host.Execute(command); File.AppendAllText("/tmp/trace.txt", "> " + command + "\n" + screen + "\n"); }
+            foreach (var command in commands) screen = host.Execute(command);
             return screen;
         }
 

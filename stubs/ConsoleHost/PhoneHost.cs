@@ -38,6 +38,7 @@ namespace ConsoleHost
         /// </summary>
         public string Start()
         {
+            ThreadPool.GetAvailableThreads(out var idleBefore, out _);
             Invoke(() =>
             {
                 Device.PlatformServices = new PlatformServices(_loop, () => _loopThread);
@@ -55,7 +56,7 @@ namespace ConsoleHost
                 };
                 ShowCurrentPage();
             });
-            return Settle();
+            return Settle(idleBefore);
         }
 
         /// <summary>
@@ -68,6 +69,7 @@ namespace ConsoleHost
             var name = parts.Length > 1 ? parts[1] : null;
             var rest = parts.Length > 2 ? parts[2] : null;
             string message = null;
+            ThreadPool.GetAvailableThreads(out var idleBefore, out _);
             if (verb == "wait")
             {
                 Thread.Sleep(TimeSpan.FromSeconds(double.Parse(name ?? "1", System.Globalization.CultureInfo.InvariantCulture)));
@@ -76,7 +78,7 @@ namespace ConsoleHost
             {
                 message = Invoke(() => Act(verb, name, rest));
             }
-            var screen = Settle();
+            var screen = Settle(idleBefore);
             return message == null ? screen : message + Environment.NewLine + screen;
         }
 
@@ -175,22 +177,20 @@ namespace ConsoleHost
         }
 
         /// <summary>
-        /// Renders the screen every 50 ms until, for 300 ms, it stays the same and no work is left on
-        /// the thread pool (saves and loads run there); 2 s at most.
+        /// Renders the screen every 50 ms until, for 300 ms, it stays the same and the thread pool,
+        /// where saves and loads run, is no busier than before the command; 3 s at most.
         /// </summary>
-        private string Settle()
+        private string Settle(int idleBefore)
         {
-            ThreadPool.GetAvailableThreads(out var idleBefore, out _);
             string last = null, screen = null;
             var stable = 0;
-            for (var i = 0; i < 40 && stable < 6; i++)
+            for (var i = 0; i < 60 && stable < 6; i++)
             {
                 Thread.Sleep(50);
                 screen = Invoke(Render);
                 ThreadPool.GetAvailableThreads(out var idle, out _);
-                var state = $"{screen}|{ThreadPool.PendingWorkItemCount}";
-                stable = state == last && idle >= idleBefore ? stable + 1 : 0;
-                last = state;
+                stable = screen == last && idle >= idleBefore && ThreadPool.PendingWorkItemCount == 0 ? stable + 1 : 0;
+                last = screen;
             }
             return screen;
         }

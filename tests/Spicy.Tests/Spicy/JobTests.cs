@@ -53,6 +53,8 @@ namespace Spicy.Tests.Spicy
         private static string Line(string screen, string start) =>
             screen.Split(Environment.NewLine).Single(x => x.StartsWith(start));
 
+        private static double Timer(string screen) => double.Parse(Line(screen, "Label LabelTimer").Split(": ")[1]);
+
         private static readonly string[] TwoPlayersInGame =
         {
             "tap StartGameButton", "type EntryName Fox", "toggle SwitchPlaysWithMale", "toggle SwitchPlaysWithFemale",
@@ -151,19 +153,20 @@ namespace Spicy.Tests.Spicy
             Assert.Contains("Label LabelCurrentLevel: Naughtiness level: Platonic", screen);
             Assert.Contains("Label LabelDoneBy: Fox", screen);
             Assert.Contains("Label LabelDoneTo: Bear", screen);
-            var seconds = double.Parse(Line(screen, "Label LabelTimer").Split(": ")[1]);
-            Assert.InRange(seconds, 5, 50);
+            Assert.InRange(Timer(screen), 5, 50);
 
-            Locator.Current.GetService<IGameService>().CurrentTurn.Duration = TimeSpan.FromSeconds(6);
+            Locator.Current.GetService<IGameService>().CurrentTurn.Duration = TimeSpan.FromSeconds(10);
             Assert.Contains("Button ButtonPause", host.Execute("tap ButtonStart"));
             screen = host.Execute("tap ButtonPause");
-            var paused = Line(screen, "Label LabelTimer");
+            var paused = Timer(screen);
             Assert.Contains("Button ButtonStart", screen);
-            Assert.Equal(paused, Line(host.Execute("wait 1"), "Label LabelTimer"));
-            Assert.Contains("Button ButtonPause", host.Execute("tap TapRecognizerTimer"));
-            screen = host.Execute("wait 3");
+            Assert.Equal(paused, Timer(host.Execute("wait 1")));
+            screen = host.Execute("tap TapRecognizerTimer");
+            Assert.Contains("Button ButtonPause", screen);
+            Assert.InRange(Timer(screen), 0, paused - 0.1);
+            screen = host.Execute("wait 6");
             Assert.Contains("Button ButtonNext: Next", screen);
-            Assert.Contains("Label LabelTimer: 0.0", screen);
+            Assert.Equal(0, Timer(screen));
 
             screen = host.Execute("tap ButtonNext");
             Assert.Contains("Label LabelDoneBy: Bear", screen);

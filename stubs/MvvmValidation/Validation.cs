@@ -2,7 +2,6 @@
 // Meltezo.App and Spicy.App call, written from those callers.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -20,9 +19,8 @@ namespace MvvmValidation
         /// </summary>
         public void AddRequiredRule(Expression<Func<object>> propertyExpression, string errorMessage)
         {
-            var body = propertyExpression.Body is UnaryExpression unary ? unary.Operand : propertyExpression.Body;
             var getter = propertyExpression.Compile();
-            AddRule(((MemberExpression)body).Member.Name, () =>
+            AddRule(((MemberExpression)propertyExpression.Body).Member.Name, () =>
             {
                 var value = getter();
                 return value == null || value is string text && string.IsNullOrWhiteSpace(text)
@@ -110,23 +108,16 @@ namespace MvvmValidation
     }
 
     /// <summary>
-    /// A dictionary whose indexer gives the default value for a missing key, and that tells
-    /// bindings to its indexer when an entry is set.
+    /// A dictionary whose indexer gives the default value for a missing key.
     /// </summary>
-    public class ObservableDictionary<TKey, TValue> : INotifyPropertyChanged
+    public class ObservableDictionary<TKey, TValue>
     {
         private readonly Dictionary<TKey, TValue> _items = new Dictionary<TKey, TValue>();
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public TValue this[TKey key]
         {
             get => _items.TryGetValue(key, out var value) ? value : default;
-            set
-            {
-                _items[key] = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
-            }
+            set => _items[key] = value;
         }
     }
 }

@@ -133,8 +133,8 @@ namespace Spicy.App.Services
             // Track if timer is running
             _isTimerRunning = Start.IsExecuting.ToProperty(this, x => x.IsTimerRunning);
 
-            // Set TimeIsUp to emit a value if the timer is no longer running.
-            TimeIsUp = this.WhenAnyValue(x => x.IsTimerRunning)
+            // Set TimeIsUp to emit a value when the timer stops; the current value a new subscriber gets is skipped.
+            TimeIsUp = this.WhenAnyValue(x => x.IsTimerRunning).Skip(1)
                 .Where(x => !x && (CurrentTurn?.Status ?? TurnStatus.Pending) == TurnStatus.Done)
                 .Select(_ => Unit.Default);
 

@@ -14,133 +14,150 @@ using Meltezo.App.Services;
 using Meltezo.Common.Services;
 using LogLevel = Meltezo.Common.Services.LogLevel;
 
-namespace Spicy.Tests.Meltezo;
-
-internal sealed record Received(string Method, string PathAndQuery, string Authorization, string ContentType, byte[] Body)
+namespace Spicy.Tests.Meltezo
 {
-    public string Text => Encoding.UTF8.GetString(Body);
-
-    // The data of the multipart part with this name, or null.
-    public byte[] Part(string name)
+    internal sealed class Received
     {
-        var text = Encoding.Latin1.GetString(Body);
-        foreach (var part in text.Split("--" + ContentType.Split("boundary=")[1].Trim('"')).Skip(1))
+        public Received(string method, string pathAndQuery, string authorization, string contentType, byte[] body)
         {
-            var end = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-            var headers = end < 0 ? "" : part.Substring(0, end);
-            if (headers.Contains($"name={name}") || headers.Contains($"name=\"{name}\""))
-                return Encoding.Latin1.GetBytes(part.Substring(end + 4, part.Length - end - 6));
+            Method = method;
+            PathAndQuery = pathAndQuery;
+            Authorization = authorization;
+            ContentType = contentType;
+            Body = body;
         }
-        return null;
-    }
-}
 
-/// <summary>
-/// A backend on 127.0.0.1 and a free port: /ping answers PingStatus; any other request is kept
-/// and answered by Answer (by default a success with Data "ok").
-/// </summary>
-internal sealed class TestBackend : IApiRouteProvider, IDisposable
-{
-    private readonly HttpListener _listener = new HttpListener();
-    public int Pings;
+        public string Method { get; }
+        public string PathAndQuery { get; }
+        public string Authorization { get; }
+        public string ContentType { get; }
+        public byte[] Body { get; }
 
-    public TestBackend()
-    {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        ApiBaseUrl = $"http://127.0.0.1:{((IPEndPoint)socket.LocalEndpoint).Port}/";
-        socket.Stop();
-        _listener.Prefixes.Add(ApiBaseUrl);
-        _listener.Start();
-        _ = Task.Run(Serve);
-    }
+        public string Text => Encoding.UTF8.GetString(Body);
 
-    public string ApiBaseUrl { get; }
-    public string ApiPingPath => "ping";
-    public int PingStatus { get; set; } = 200;
-    public ConcurrentQueue<Received> Requests { get; } = new();
-    public Func<HttpListenerContext, Task> Answer { get; set; } = context => Reply(context, 200, Ok("ok"));
-
-    public static string Ok(string data) =>
-        "{\"IsError\":false,\"Message\":null,\"IsAuthorizationError\":false,\"Data\":" + (data == null ? "null" : $"\"{data}\"") + "}";
-
-    public static Task Reply(HttpListenerContext context, int status, string body)
-    {
-        context.Response.StatusCode = status;
-        context.Response.Close(Encoding.UTF8.GetBytes(body), false);
-        return Task.CompletedTask;
-    }
-
-    private async Task Serve()
-    {
-        while (_listener.IsListening)
+        // The data of the multipart part with this name, or null.
+        public byte[] Part(string name)
         {
-            HttpListenerContext context;
-            try { context = await _listener.GetContextAsync(); }
-            catch { return; }
-            _ = Task.Run(async () =>
+            var text = Encoding.Latin1.GetString(Body);
+            foreach (var part in text.Split("--" + ContentType.Split("boundary=")[1].Trim('"')).Skip(1))
             {
-                var request = context.Request;
-                try
-                {
-                    if (request.Url.AbsolutePath == "/ping")
-                    {
-                        Interlocked.Increment(ref Pings);
-                        await Reply(context, PingStatus, "");
-                        return;
-                    }
-                    var body = new MemoryStream();
-                    await request.InputStream.CopyToAsync(body);
-                    Requests.Enqueue(new Received(request.HttpMethod, request.Url.PathAndQuery, request.Headers["Authorization"], request.ContentType, body.ToArray()));
-                    await Answer(context);
-                }
-                catch { /* the client has gone (timeouts) */ }
-            });
+                var end = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                var headers = end < 0 ? "" : part.Substring(0, end);
+                if (headers.Contains($"name={name}") || headers.Contains($"name=\"{name}\""))
+                    return Encoding.Latin1.GetBytes(part.Substring(end + 4, part.Length - end - 6));
+            }
+            return null;
         }
     }
-
-    private static bool _warm;
 
     /// <summary>
-    /// The real service against this backend. Its constructor pings once with a 1 s limit, which a
-    /// cold process can miss (ExecuteCall then pings itself): the ping path is warmed up first, and
-    /// that ping is awaited so that it cannot land after the call under test.
+    /// A backend on 127.0.0.1 and a free port: /ping answers PingStatus; any other request is kept
+    /// and answered by Answer (by default a success with Data "ok").
     /// </summary>
-    public DefaultApiCallService NewApi(IAccountService accounts, ITracker tracker = null, TimeSpan? defaultTimeout = null)
+    internal sealed class TestBackend : IApiRouteProvider, IDisposable
     {
-        DefaultApiCallService New() => new DefaultApiCallService(tracker ?? new RecordingTracker(), accounts, this,
-            new HttpClientFactoryService(defaultTimeout ?? TimeSpan.FromSeconds(10)));
-        if (!_warm)
-            using (var warmUp = New()) _warm = warmUp.GetHostReachableAsync(ApiBaseUrl + ApiPingPath).Result;
-        var api = New();
-        if (PingStatus == 200)
-            try { api.ApiReachable.Where(x => x).FirstAsync().Timeout(TimeSpan.FromSeconds(5)).Wait(); }
-            catch (TimeoutException) { }
-        return api;
+        private readonly HttpListener _listener = new HttpListener();
+        public int Pings;
+
+        public TestBackend()
+        {
+            var socket = new TcpListener(IPAddress.Loopback, 0);
+            socket.Start();
+            ApiBaseUrl = $"http://127.0.0.1:{((IPEndPoint)socket.LocalEndpoint).Port}/";
+            socket.Stop();
+            _listener.Prefixes.Add(ApiBaseUrl);
+            _listener.Start();
+            _ = Task.Run(Serve);
+        }
+
+        public string ApiBaseUrl { get; }
+        public string ApiPingPath => "ping";
+        public int PingStatus { get; set; } = 200;
+        public ConcurrentQueue<Received> Requests { get; } = new ConcurrentQueue<Received>();
+        public Func<HttpListenerContext, Task> Answer { get; set; } = context => Reply(context, 200, Ok("ok"));
+
+        public static string Ok(string data) =>
+            "{\"IsError\":false,\"Message\":null,\"IsAuthorizationError\":false,\"Data\":" + (data == null ? "null" : $"\"{data}\"") + "}";
+
+        public static Task Reply(HttpListenerContext context, int status, string body)
+        {
+            context.Response.StatusCode = status;
+            context.Response.Close(Encoding.UTF8.GetBytes(body), false);
+            return Task.CompletedTask;
+        }
+
+        private async Task Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await _listener.GetContextAsync(); }
+                catch { return; }
+                _ = Task.Run(async () =>
+                {
+                    var request = context.Request;
+                    try
+                    {
+                        if (request.Url.AbsolutePath == "/ping")
+                        {
+                            Interlocked.Increment(ref Pings);
+                            await Reply(context, PingStatus, "");
+                            return;
+                        }
+                        var body = new MemoryStream();
+                        await request.InputStream.CopyToAsync(body);
+                        Requests.Enqueue(new Received(request.HttpMethod, request.Url.PathAndQuery, request.Headers["Authorization"], request.ContentType, body.ToArray()));
+                        await Answer(context);
+                    }
+                    catch { /* the client has gone (timeouts) */ }
+                });
+            }
+        }
+
+        private static bool _warm;
+
+        /// <summary>
+        /// The real service against this backend. Its constructor pings once with a 1 s limit, which a
+        /// cold process can miss (ExecuteCall then pings itself): the ping path is warmed up first, and
+        /// that ping is awaited so that it cannot land after the call under test.
+        /// </summary>
+        public DefaultApiCallService NewApi(IAccountService accounts, ITracker tracker = null, TimeSpan? defaultTimeout = null)
+        {
+            DefaultApiCallService New() => new DefaultApiCallService(tracker ?? new RecordingTracker(), accounts, this,
+                new HttpClientFactoryService(defaultTimeout ?? TimeSpan.FromSeconds(10)));
+            if (!_warm)
+                using (var warmUp = New()) _warm = warmUp.GetHostReachableAsync(ApiBaseUrl + ApiPingPath).Result;
+            var api = New();
+            if (PingStatus == 200)
+                try { api.ApiReachable.Where(x => x).FirstAsync().Timeout(TimeSpan.FromSeconds(5)).Wait(); }
+                catch (TimeoutException) { }
+            return api;
+        }
+
+        public void Dispose() => _listener.Close();
     }
 
-    public void Dispose() => _listener.Close();
-}
-
-internal sealed class RecordingTracker : ITracker
-{
-    public ConcurrentQueue<(LogLevel Level, string Message, Exception Exception)> Lines { get; } = new();
-
-    public Task LogAsync(LogLevel level, string message, Exception exception = null, object data = null, string category = null,
-        IDictionary<string, string> properties = null, [CallerMemberName] string callerMember = null,
-        [CallerFilePath] string sourceFilePath = null, [CallerLineNumber] int sourceLineNumber = 0)
+    internal sealed class RecordingTracker : ITracker
     {
-        Lines.Enqueue((level, message, exception));
-        return Task.CompletedTask;
+        public ConcurrentQueue<(LogLevel Level, string Message, Exception Exception)> Lines { get; } =
+            new ConcurrentQueue<(LogLevel Level, string Message, Exception Exception)>();
+
+        public Task LogAsync(LogLevel level, string message, Exception exception = null, object data = null, string category = null,
+            IDictionary<string, string> properties = null, [CallerMemberName] string callerMember = null,
+            [CallerFilePath] string sourceFilePath = null, [CallerLineNumber] int sourceLineNumber = 0)
+        {
+            Lines.Enqueue((level, message, exception));
+            return Task.CompletedTask;
+        }
     }
-}
 
-internal static class Accounts
-{
-    // Keys of its own, so it starts logged out.
-    public static DefaultSecureStorageAccountService NewSecure(string keys = null)
+    internal static class Accounts
     {
-        keys ??= Guid.NewGuid().ToString("N");
-        return new DefaultSecureStorageAccountService(keys + ".token", keys + ".user");
+        // Keys of its own, so it starts logged out.
+        public static DefaultSecureStorageAccountService NewSecure(string keys = null)
+        {
+            keys ??= Guid.NewGuid().ToString("N");
+            return new DefaultSecureStorageAccountService(keys + ".token", keys + ".user");
+        }
     }
 }

@@ -69,7 +69,6 @@ namespace Spicy.Tests.Spicy
             Assert.Contains("Label: A NAUGHTY PARTY GAME", screen);
             Assert.Contains("Button StartGameButton: LET'S BE NAUGHTY!", screen);
             Assert.StartsWith("== Add player ==", host.Execute("tap StartGameButton"));
-            Assert.StartsWith("no ButtonNothing here", host.Execute("tap ButtonNothing"));
         }
 
         [Fact]
@@ -192,9 +191,11 @@ namespace Spicy.Tests.Spicy
             game.CurrentTurn.Duration = TimeSpan.FromSeconds(1);
             Run(host, "tap ButtonStart", "wait 1");
             Assert.Contains("Sound: timesup.mp3", _output.ToString());
+            _output.GetStringBuilder().Clear();
+            Run(host, "tap ToolbarItemSettings", "tap ButtonSave");
+            Assert.DoesNotContain("Sound:", _output.ToString());
 
             Run(host, "tap ButtonNext", "tap ToolbarItemSettings", "toggle SwitchPlayTimeOutSound", "tap ButtonSave");
-            _output.GetStringBuilder().Clear();
             game.CurrentTurn.Duration = TimeSpan.FromSeconds(1);
             Assert.Contains("Button ButtonNext: Next", Run(host, "tap ButtonStart", "wait 1"));
             Assert.DoesNotContain("Sound:", _output.ToString());

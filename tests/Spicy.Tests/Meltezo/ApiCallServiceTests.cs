@@ -16,7 +16,7 @@ namespace Spicy.Tests.Meltezo
         public async Task ExecuteCall_SaysNotReachable_WhenThePingFails()
         {
             using var backend = new TestBackend { PingStatus = 503 };
-            using var api = backend.NewApi(Accounts.NewSecure());
+            using var api = backend.NewApi();
 
             var result = await api.ExecuteCall<string>("echo", HttpMethod.Get);
 
@@ -29,7 +29,7 @@ namespace Spicy.Tests.Meltezo
         public async Task ExecuteCall_SendsModelAsQueryForGet_AsJsonOtherwise_AndFileAsImagePart()
         {
             using var backend = new TestBackend();
-            using var api = backend.NewApi(Accounts.NewSecure());
+            using var api = backend.NewApi();
             var model = new { Name = "Fox & Co", Levels = new[] { 0, 1, 2 }, Note = (string)null };
 
             var get = await api.ExecuteCall<string>("echo", HttpMethod.Get, model);
@@ -91,7 +91,7 @@ namespace Spicy.Tests.Meltezo
         public async Task ExecuteCall_OnServerError_FailsAndMarksTheApiUnreachable_SoTheNextCallPingsFirst()
         {
             using var backend = new TestBackend { Answer = context => TestBackend.Reply(context, 500, "") };
-            using var api = backend.NewApi(Accounts.NewSecure());
+            using var api = backend.NewApi();
 
             var result = await api.ExecuteCall<string>("echo", HttpMethod.Get);
 
@@ -108,14 +108,10 @@ namespace Spicy.Tests.Meltezo
         {
             using var backend = new TestBackend
             {
-                Answer = context =>
-                {
-                    context.Response.Abort();
-                    return Task.CompletedTask;
-                }
+                Answer = context => { context.Response.Abort(); return Task.CompletedTask; }
             };
             var tracker = new RecordingTracker();
-            using var api = backend.NewApi(Accounts.NewSecure(), tracker);
+            using var api = backend.NewApi(tracker: tracker);
 
             var result = await api.ExecuteCall<string>("echo", HttpMethod.Get);
 
@@ -131,7 +127,7 @@ namespace Spicy.Tests.Meltezo
         {
             var answer = TestBackend.Ok(null);
             using var backend = new TestBackend { Answer = context => TestBackend.Reply(context, 200, answer) };
-            using var api = backend.NewApi(Accounts.NewSecure());
+            using var api = backend.NewApi();
 
             var noData = await api.ExecuteCall<string>("echo", HttpMethod.Get);
             var noDataIsOk = await api.ExecuteCall<string>("echo", HttpMethod.Get, noDataIsOk: true);
@@ -150,7 +146,7 @@ namespace Spicy.Tests.Meltezo
             {
                 Answer = async context => { await Task.Delay(3000); await TestBackend.Reply(context, 200, TestBackend.Ok("late")); }
             };
-            using var api = backend.NewApi(Accounts.NewSecure(), defaultTimeout: TimeSpan.FromMilliseconds(300));
+            using var api = backend.NewApi(defaultTimeout: TimeSpan.FromMilliseconds(300));
 
             var started = DateTime.UtcNow;
             var result = await api.ExecuteCall<string>("slow", HttpMethod.Get, timeoutSeconds: 10);

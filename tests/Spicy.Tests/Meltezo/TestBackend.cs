@@ -6,8 +6,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reactive.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Meltezo.App.Services;
@@ -18,35 +18,17 @@ namespace Spicy.Tests.Meltezo
 {
     internal sealed class Received
     {
-        public Received(string method, string pathAndQuery, string authorization, string contentType, byte[] body)
-        {
-            Method = method;
-            PathAndQuery = pathAndQuery;
-            Authorization = authorization;
-            ContentType = contentType;
-            Body = body;
-        }
-
-        public string Method { get; }
-        public string PathAndQuery { get; }
-        public string Authorization { get; }
-        public string ContentType { get; }
-        public byte[] Body { get; }
+        public string Method, PathAndQuery, Authorization, ContentType;
+        public byte[] Body;
 
         public string Text => Encoding.UTF8.GetString(Body);
 
-        // The data of the multipart part with this name, or null.
+        // The data of the one multipart part with this name.
         public byte[] Part(string name)
         {
-            var text = Encoding.Latin1.GetString(Body);
-            foreach (var part in text.Split("--" + ContentType.Split("boundary=")[1].Trim('"')).Skip(1))
-            {
-                var end = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                var headers = end < 0 ? "" : part.Substring(0, end);
-                if (headers.Contains($"name={name}") || headers.Contains($"name=\"{name}\""))
-                    return Encoding.Latin1.GetBytes(part.Substring(end + 4, part.Length - end - 6));
-            }
-            return null;
+            var parts = Encoding.Latin1.GetString(Body).Split("--" + ContentType.Split("boundary=")[1].Trim('"'));
+            var part = parts.Single(x => Regex.IsMatch(x, $"name=\"?{name}\"?[;\r]"));
+            return Encoding.Latin1.GetBytes(part[(part.IndexOf("\r\n\r\n") + 4)..^2]);
         }
     }
 
@@ -106,7 +88,11 @@ namespace Spicy.Tests.Meltezo
                         }
                         var body = new MemoryStream();
                         await request.InputStream.CopyToAsync(body);
-                        Requests.Enqueue(new Received(request.HttpMethod, request.Url.PathAndQuery, request.Headers["Authorization"], request.ContentType, body.ToArray()));
+                        Requests.Enqueue(new Received
+                        {
+                            Method = request.HttpMethod, PathAndQuery = request.Url.PathAndQuery, Authorization = request.Headers["Authorization"],
+                            ContentType = request.ContentType, Body = body.ToArray()
+                        });
                         await Answer(context);
                     }
                     catch { /* the client has gone (timeouts) */ }
@@ -117,12 +103,11 @@ namespace Spicy.Tests.Meltezo
         private static bool _warm;
 
         /// <summary>
-        /// The real service against this backend. Its constructor pings once with a 1 s limit, which a
-        /// cold process can miss (ExecuteCall then pings itself): the ping path is warmed up first, and
-        /// that ping is awaited so that it cannot land after the call under test.
+        /// The real service against this backend, once its constructor's ping (1 s limit, so warmed up first) has landed.
         /// </summary>
-        public DefaultApiCallService NewApi(IAccountService accounts, ITracker tracker = null, TimeSpan? defaultTimeout = null)
+        public DefaultApiCallService NewApi(IAccountService accounts = null, ITracker tracker = null, TimeSpan? defaultTimeout = null)
         {
+            accounts ??= Accounts.NewSecure();
             DefaultApiCallService New() => new DefaultApiCallService(tracker ?? new RecordingTracker(), accounts, this,
                 new HttpClientFactoryService(defaultTimeout ?? TimeSpan.FromSeconds(10)));
             if (!_warm)
@@ -140,11 +125,10 @@ namespace Spicy.Tests.Meltezo
     internal sealed class RecordingTracker : ITracker
     {
         public ConcurrentQueue<(LogLevel Level, string Message, Exception Exception)> Lines { get; } =
-            new ConcurrentQueue<(LogLevel Level, string Message, Exception Exception)>();
+            new ConcurrentQueue<(LogLevel, string, Exception)>();
 
-        public Task LogAsync(LogLevel level, string message, Exception exception = null, object data = null, string category = null,
-            IDictionary<string, string> properties = null, [CallerMemberName] string callerMember = null,
-            [CallerFilePath] string sourceFilePath = null, [CallerLineNumber] int sourceLineNumber = 0)
+        public Task LogAsync(LogLevel level, string message, Exception exception, object data, string category,
+            IDictionary<string, string> properties, string callerMember, string sourceFilePath, int sourceLineNumber)
         {
             Lines.Enqueue((level, message, exception));
             return Task.CompletedTask;

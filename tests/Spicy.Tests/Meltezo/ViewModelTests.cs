@@ -26,8 +26,7 @@ namespace Spicy.Tests.Meltezo
         public string NotificationReceivedKey { get; } = "Notification." + Guid.NewGuid().ToString("N");
         public string AppName => "Spicy";
 
-        private readonly List<(string Title, IDictionary<string, string> Data)> _shown =
-            new List<(string Title, IDictionary<string, string> Data)>();
+        private readonly List<(string, IDictionary<string, string>)> _shown = new List<(string, IDictionary<string, string>)>();
         void INotificator.ShowNotification(string title, IDictionary<string, string> pushData) => _shown.Add((title, pushData));
 
         private readonly List<object[]> _calls = new List<object[]>();

@@ -44,10 +44,13 @@ namespace Xamarin.Essentials
 
         internal static Dictionary<string, string> Load(string file)
         {
-            var path = Path.Combine(FileSystem.AppDataDirectory, file);
-            return File.Exists(path)
-                ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path))
-                : new Dictionary<string, string>();
+            lock (Sync)
+            {
+                var path = Path.Combine(FileSystem.AppDataDirectory, file);
+                return File.Exists(path)
+                    ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path))
+                    : new Dictionary<string, string>();
+            }
         }
 
         internal static void Change(string file, Action<Dictionary<string, string>> change)
@@ -60,15 +63,10 @@ namespace Xamarin.Essentials
             }
         }
 
-        public static bool ContainsKey(string key)
-        {
-            lock (Sync) return Load("preferences.json").ContainsKey(key);
-        }
+        public static bool ContainsKey(string key) => Load("preferences.json").ContainsKey(key);
 
-        public static string Get(string key, string defaultValue)
-        {
-            lock (Sync) return Load("preferences.json").TryGetValue(key, out var value) ? value : defaultValue;
-        }
+        public static string Get(string key, string defaultValue) =>
+            Load("preferences.json").TryGetValue(key, out var value) ? value : defaultValue;
 
         public static bool Get(string key, bool defaultValue) =>
             bool.TryParse(Get(key, (string)null), out var value) ? value : defaultValue;

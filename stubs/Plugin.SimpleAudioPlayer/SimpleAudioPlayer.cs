@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Plugin.SimpleAudioPlayer
 {
-    public interface ISimpleAudioPlayer
+    public interface ISimpleAudioPlayer : IDisposable
     {
         bool Load(string fileName);
 
@@ -35,6 +35,11 @@ namespace Plugin.SimpleAudioPlayer
                 {
                     Console.WriteLine("Sound: " + _fileName);
                 }
+            }
+
+            public void Dispose()
+            {
+                _fileName = null;
             }
         }
     }

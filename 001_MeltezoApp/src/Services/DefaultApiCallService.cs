@@ -89,8 +89,14 @@ namespace Meltezo.App.Services
             request.Timeout = 1000;
             request.Method = "HEAD";
 
+            // Timeout covers synchronous requests only, so the asynchronous one is aborted at the
+            // same limit, or when the caller cancels.
+            using var timeout = CancellationTokenSource.CreateLinkedTokenSource(token);
+            timeout.CancelAfter(request.Timeout);
+
             try
             {
+                using (timeout.Token.Register(request.Abort))
                 using (HttpWebResponse resp = (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false))
                 {
                     return resp.StatusCode == HttpStatusCode.OK;
@@ -161,7 +167,7 @@ namespace Meltezo.App.Services
                 }
 
                 var requestUri = new Uri(url);
-                var httpClientRequestMessage = new HttpRequestMessage(httpMethod, requestUri);
+                using var httpClientRequestMessage = new HttpRequestMessage(httpMethod, requestUri);
 
                 // A stored token is sent even when authRequired is false. When authRequired is
                 // true, the check above has already proved the account is non-null.
@@ -203,13 +209,11 @@ namespace Meltezo.App.Services
                     httpClientRequestMessage.Content = multipartContent;
                 }
 
-                HttpResponseMessage httpResponse = null;
-
                 var httpClient = HttpClientFactory.GetHttpClient(ApiBaseUrl);
                 // Per-call timeout in seconds, 10 by default; PushHubClientService passes 30.
                 httpClient.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
 
-                httpResponse = await httpClient.SendAsync(httpClientRequestMessage, cancellationToken)
+                using var httpResponse = await httpClient.SendAsync(httpClientRequestMessage, cancellationToken)
                     .ConfigureAwait(false);
 
                 var responseContent = await httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);

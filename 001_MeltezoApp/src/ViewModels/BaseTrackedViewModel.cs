@@ -56,7 +56,7 @@ namespace Meltezo.App.ViewModels
             return await DoStuffSafely<TData>(token => operation(), cancellationToken).ConfigureAwait(false);
         }
 
-        protected virtual async Task CommandExecute<TData>(Task<OperationResult<TData>> operationAsync,
+        protected virtual async Task CommandExecute<TData>(Func<Task<OperationResult<TData>>> operationAsync,
             Func<bool> canExecute = null,
             Action<OperationResult<TData>> successAction = null,
             Action<OperationResult<TData>, string> errorAction = null,
@@ -74,7 +74,7 @@ namespace Meltezo.App.ViewModels
                     return;
                 }
 
-                result = await operationAsync.ConfigureAwait(false);
+                result = await operationAsync().ConfigureAwait(false);
                 if (result.IsError)
                 {
                     if (!result.IsAuthorizationError)
@@ -85,9 +85,7 @@ namespace Meltezo.App.ViewModels
                         switch (recovery)
                         {
                             case Interactions.ErrorRecoveryOption.Retry:
-                                // The same task instance is awaited again, so a retry never reruns
-                                // the operation; a completed task just yields the same result,
-                                // which will show the error prompt again.
+                                // A retry runs the operation again and handles its new result.
                                 await CommandExecute(operationAsync, canExecute, successAction, errorAction, cancellationToken)
                                     .ConfigureAwait(false);
                                 break;

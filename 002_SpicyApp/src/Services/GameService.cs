@@ -81,6 +81,9 @@ namespace Spicy.App.Services
 
         private readonly SourceList<Turn> _turns = new SourceList<Turn>();
 
+        // One generator for every draw, so draws made close together are independent.
+        private readonly Random _random = new Random();
+
         public IObservableCollection<Turn> Turns { get; private set; } = new ObservableCollectionExtended<Turn>();
 
         #endregion
@@ -326,7 +329,10 @@ namespace Spicy.App.Services
 
         public async Task DeleteAllParticipants()
         {
-            _participants.RemoveRange(0, _participants.Count);
+            if (_participants.Count > 0)
+            {
+                _participants.RemoveRange(0, _participants.Count);
+            }
             await _participantsRepository.DeleteAll();
             Reset();
         }
@@ -415,7 +421,7 @@ namespace Spicy.App.Services
                 return null;
             }
             // The index is in 0..count-1, so Skip(index).First() always finds an element.
-            var index = new Random().Next(count);
+            var index = _random.Next(count);
             return participants.Skip(index).First();
         }
 
@@ -458,7 +464,7 @@ namespace Spicy.App.Services
             {
                 return null;
             }
-            var index = new Random().Next(count);
+            var index = _random.Next(count);
             return matches.Skip(index).First();
         }
 
@@ -500,7 +506,7 @@ namespace Spicy.App.Services
             var turn = new Turn
             {
                 Task = task,
-                Duration = TimeSpan.FromSeconds(new Random().Next(1, 11) * 5),
+                Duration = TimeSpan.FromSeconds(_random.Next(1, 11) * 5),
                 Position = Turns.Count,
                 Status = TurnStatus.Pending,
                 DoneBy = doneBy,

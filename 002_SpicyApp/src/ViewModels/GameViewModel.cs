@@ -63,8 +63,8 @@ namespace Spicy.App.ViewModels
 
 			Cancel = ReactiveCommand.Create<Unit, Unit>(OnCancelExecute);
 
-			// A new player is created and loaded on each activation.
-			_timeIsUpPlayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
+			// A new player is created and loaded on each activation, and released on deactivation.
+			_timeIsUpPlayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer().DisposeWith(disposable);
 			_timeIsUpPlayer.Load(TimesupSoundFileName);
 
 			GameService.TimeIsUp.Subscribe(_ =>

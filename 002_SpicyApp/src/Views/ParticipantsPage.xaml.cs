@@ -25,9 +25,8 @@ namespace Spicy.App.Views
             this.BindCommand(ViewModel,x=>x.Continue,x=>x.ButtonContinue).DisposeWith(disposable);
             this.BindCommand(ViewModel,x=>x.Add,x=>x.ToolbarItemAdd).DisposeWith(disposable);
             // Continue's CanExecute drives the button's visibility, so the button shows only when
-            // continuing is possible. This binding is not added to the disposable, so it outlives
-            // deactivation.
-            this.WhenAnyObservable(x => x.ViewModel.Continue.CanExecute).BindTo(this, x => x.ButtonContinue.IsVisible);
+            // continuing is possible.
+            this.WhenAnyObservable(x => x.ViewModel.Continue.CanExecute).BindTo(this, x => x.ButtonContinue.IsVisible).DisposeWith(disposable);
         }
     }
 }

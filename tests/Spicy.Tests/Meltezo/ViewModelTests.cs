@@ -51,7 +51,7 @@ namespace Spicy.Tests.Meltezo
             public Task<OperationResult<string>> Safely(Func<Task<OperationResult<string>>> operation) => DoStuffSafely(operation);
             public Task<OperationResult<string>> ApiCall(string url, HttpMethod method, object model, byte[] file, CancellationToken token) =>
                 DoApiCallSafely<string>(url, method, model, file: file, authRequired: true, noDataIsOk: true, cancellationToken: token);
-            public Task Execute(Task<OperationResult<string>> operation, Func<bool> canExecute, Action<OperationResult<string>> success,
+            public Task Execute(Func<Task<OperationResult<string>>> operation, Func<bool> canExecute, Action<OperationResult<string>> success,
                 Action<OperationResult<string>, string> error) => CommandExecute(operation, canExecute, success, error);
         }
 
@@ -78,18 +78,19 @@ namespace Spicy.Tests.Meltezo
         }
 
         [Fact]
-        public async Task CommandExecute_OnError_PromptsAgainOnRetry_AndReportsOperationFailedOnAbort()
+        public async Task CommandExecute_OnError_RunsAgainOnRetry_AndReportsOperationFailedOnAbort()
         {
             var prompts = new List<OperationResult>();
             using var _ = AnswerErrors(prompts, ErrorRecoveryOption.Retry, ErrorRecoveryOption.Abort);
             var failed = new OperationResult<string> { IsError = true, Message = "Server down" };
+            var failed2 = new OperationResult<string> { IsError = true, Message = "Still down" };
             var errors = new List<(OperationResult<string>, string)>();
-            var successes = 0;
+            var (successes, runs) = (0, 0);
 
-            await NewViewModel().Execute(Task.FromResult(failed), () => true, _ => successes++, (result, text) => errors.Add((result, text)));
+            await NewViewModel().Execute(() => Task.FromResult(runs++ == 0 ? failed : failed2), () => true, _ => successes++, (result, text) => errors.Add((result, text)));
 
-            Assert.Equal(new OperationResult[] { failed, failed }, prompts);
-            Assert.Equal(new[] { (failed, "Operation failed.") }, errors);
+            Assert.Equal(new OperationResult[] { failed, failed2 }, prompts);
+            Assert.Equal(new[] { (failed2, "Operation failed.") }, errors);
             Assert.Equal(0, successes);
         }
 
@@ -107,7 +108,7 @@ namespace Spicy.Tests.Meltezo
             var errors = new List<(OperationResult<string> Result, string Text)>();
             var successes = new List<OperationResult<string>>();
 
-            await NewViewModel().Execute(Task.FromResult(result), () => outcome[0] != 'c', successes.Add, (r, text) => errors.Add((r, text)));
+            await NewViewModel().Execute(() => Task.FromResult(result), () => outcome[0] != 'c', successes.Add, (r, text) => errors.Add((r, text)));
 
             Assert.Empty(prompts);
             Assert.Equal(expectedError, errors.SingleOrDefault().Text);

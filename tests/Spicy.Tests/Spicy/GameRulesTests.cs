@@ -106,6 +106,20 @@ namespace Spicy.Tests.Spicy
         }
 
         [Fact]
+        public async Task DeleteAllParticipantsEmptiesTheListAndTheStoreAndEndsTheGame_EvenWhenAlreadyEmpty()
+        {
+            var game = await NewGame(Ann, Bob);
+            game.DoNextTurn();
+
+            await game.DeleteAllParticipants();
+            await game.DeleteAllParticipants();
+
+            Assert.Equal(0, game.ParticipantsCount);
+            Assert.Null(game.CurrentTurn);
+            Assert.Equal(0, await new SQLiteRepository<Participant>(new SQLiteAsyncDatabase("SpicyData.db")).Query.CountAsync());
+        }
+
+        [Fact]
         public async Task TasksAreImportedAgainOnlyOnTheFirstLaunchOfAVersion()
         {
             var game = await NewGame();

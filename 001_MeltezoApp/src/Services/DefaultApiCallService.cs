@@ -188,9 +188,9 @@ namespace Meltezo.App.Services
                     }
                     else
                     {
-                        var gameActionJson = JsonConvert.SerializeObject(model);
+                        var modelJson = JsonConvert.SerializeObject(model);
                         httpClientRequestMessage.Content =
-                            new StringContent(gameActionJson, System.Text.Encoding.UTF8, "application/json");
+                            new StringContent(modelJson, System.Text.Encoding.UTF8, "application/json");
                     }
                 }
 

@@ -12,9 +12,9 @@ namespace Spicy.App.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is Gender folder)
+            if (value is Gender gender)
             {
-                switch (folder)
+                switch (gender)
                 {
                     case Gender.Male: return "Man";
                     case Gender.Female: return "Woman";
@@ -26,7 +26,7 @@ namespace Spicy.App.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Anything but exactly "Woman", including null, converts back to Male.
-            if (value is string workname && workname == "Woman")
+            if (value is string text && text == "Woman")
             {
                 return Gender.Female;
             }

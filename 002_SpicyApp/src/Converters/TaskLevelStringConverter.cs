@@ -12,9 +12,9 @@ namespace Spicy.App.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is int workfolder)
+            if (value is int level)
             {
-                switch (workfolder)
+                switch (level)
                 {
                     case 0:
                         return "Platonic";
@@ -32,17 +32,17 @@ namespace Spicy.App.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is string workname)
+            if (value is string text)
             {
-                if (workname == "Platonic")
+                if (text == "Platonic")
                 {
                     return 0;
                 }
-                if (workname == "Soft")
+                if (text == "Soft")
                 {
                     return 1;
                 }
-                if (workname == "Hard")
+                if (text == "Hard")
                 {
                     return 2;
                 }

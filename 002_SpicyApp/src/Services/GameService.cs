@@ -472,13 +472,12 @@ namespace Spicy.App.Services
         {
             // A retry keeps the same player. Otherwise the play passes to the next player in list
             // order.
-            var participantByName = retry && CurrentTurn != null ? CurrentTurn.DoneBy : GetNextParticipant();
-            if (participantByName == null)
+            var doneBy = retry && CurrentTurn != null ? CurrentTurn.DoneBy : GetNextParticipant();
+            if (doneBy == null)
             {
                 return null;
             }
 
-            var doneBy = participantByName;
             // The partner must be someone other than the player, of a gender the player plays
             // with, and must play with the player's gender.
             var doneTo = GetRandomParticipant(new[] { doneBy }, doneBy.PlaysWith.Value, doneBy.Gender);

@@ -83,7 +83,7 @@ namespace Meltezo.App.Services
                               string category = null, IDictionary<string, string> properties = null, string callerMember = null,
                               string sourceFilePath = null, int sourceLineNumber = 0)
         {
-            return Task.FromResult((object)null);
+            return Task.CompletedTask;
         }
     }
 }

@@ -30,21 +30,18 @@ namespace Meltezo.App.ViewModels
             // thrown.
             try
             {
-                var result = await operation(cancellationToken).ConfigureAwait(false);
-                return result;
+                return await operation(cancellationToken).ConfigureAwait(false);
             }
             catch (Exception exception)
             {
                 await Tracker.LogAsync(LogLevel.Error, exception.Message, exception).ConfigureAwait(false);
 
-                var operationError = new OperationResult<TData>
+                return new OperationResult<TData>
                 {
                     IsError = true,
                     Message = exception.Message,
                     Exception = exception
                 };
-
-                return operationError;
             }
         }
 

@@ -19,7 +19,7 @@ namespace Spicy.App.Converters
                 var playsWithList = playsWith.ToList();
 
                 // Any two entries read as both genders, even if they are duplicates.
-                if (playsWithList.Count() == 2)
+                if (playsWithList.Count == 2)
                 {
                     return "Men and Women";
                 }

@@ -292,8 +292,7 @@ namespace Spicy.App.Services
             // Ends the sequence with a single "empty" time.
             // Subscribe to the pause signal for termination
 
-            var result =
-                Observable.Interval(TimeSpan.FromMilliseconds(100), RxApp.MainThreadScheduler)
+            return Observable.Interval(TimeSpan.FromMilliseconds(100), RxApp.MainThreadScheduler)
                     .Select(_ => DateTime.Now - startTime)
                     .Do(elapsed => CurrentTurn.Status =
                         elapsed < localTimeToRun ? TurnStatus.Running : TurnStatus.Done)
@@ -301,7 +300,6 @@ namespace Spicy.App.Services
                     .TakeWhile(remaining => remaining > TimeSpan.Zero)
                     .Concat(Observable.Return(TimeSpan.Zero))
                     .TakeUntil(Pause);
-            return result;
         }
 
         private Unit OnNextExecute(Unit arg)
@@ -413,9 +411,8 @@ namespace Spicy.App.Services
         private Participant GetRandomParticipant(Participant[] excluded = null, Gender[] onlyGenders = null,
             Gender? canPlayWith = null)
         {
-            var matches = GetMatchingParticipants(excluded, onlyGenders, canPlayWith);
-            var participants = matches as Participant[] ?? matches.ToArray();
-            var count = participants.Count();
+            var participants = GetMatchingParticipants(excluded, onlyGenders, canPlayWith).ToArray();
+            var count = participants.Length;
             if (count == 0)
             {
                 return null;
@@ -459,7 +456,7 @@ namespace Spicy.App.Services
             var matches = _availableTasks.Where(x => x.Level >= minLevel && x.Level <= maxLevel && x.CanBeDoneBy.Contains(canBeDoneBy) &&
                                                  x.CanBeDoneTo.Contains(canBeDoneTo) && ((excluded?.Length ?? 0) == 0 || !excluded.Contains(x))).ToArray();
 
-            var count = matches.Count();
+            var count = matches.Length;
             if (count == 0)
             {
                 return null;
@@ -502,7 +499,7 @@ namespace Spicy.App.Services
                 return null;
             }
 
-            var turn = new Turn
+            return new Turn
             {
                 Task = task,
                 Duration = TimeSpan.FromSeconds(_random.Next(1, 11) * 5),
@@ -511,8 +508,6 @@ namespace Spicy.App.Services
                 DoneBy = doneBy,
                 DoneTo = doneTo
             };
-
-            return turn;
         }
 
         // Moves to the next turn 
@@ -555,7 +550,7 @@ namespace Spicy.App.Services
                 // RemoveRange is guarded because the turn list may already be empty.
                 _turns.RemoveRange(0, _turns.Count);
             }
-            CurrentLevel = 0;
+            CurrentLevel = MinLevel;
             _turnsAtCurrentLevel = 0;
         }
 

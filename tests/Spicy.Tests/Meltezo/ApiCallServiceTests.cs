@@ -8,7 +8,7 @@ using LogLevel = Meltezo.Common.Services.LogLevel;
 namespace Spicy.Tests.Meltezo
 {
     /// <summary>
-    /// Job 8: DefaultApiCallService and HttpClientFactoryService against a backend on 127.0.0.1.
+    /// DefaultApiCallService and HttpClientFactoryService against a backend on 127.0.0.1.
     /// </summary>
     public class ApiCallServiceTests
     {

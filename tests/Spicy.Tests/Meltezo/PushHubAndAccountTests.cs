@@ -10,7 +10,7 @@ using Xunit;
 namespace Spicy.Tests.Meltezo
 {
     /// <summary>
-    /// Jobs 9 and 10: the two account services and the push hub client.
+    /// The two account services and the push hub client.
     /// </summary>
     public class PushHubAndAccountTests
     {

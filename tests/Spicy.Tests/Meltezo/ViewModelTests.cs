@@ -17,7 +17,7 @@ using LogLevel = Meltezo.Common.Services.LogLevel;
 namespace Spicy.Tests.Meltezo
 {
     /// <summary>
-    /// Job 11: the view-model bases and DefaultTracker. The test itself is the view model's screen,
+    /// The view-model bases and DefaultTracker. The test itself is the view model's screen,
     /// constants, notificator and API.
     /// </summary>
     public class ViewModelTests : IScreen, IAppConstants, INotificator, IApiCallService

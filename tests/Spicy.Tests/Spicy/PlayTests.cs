@@ -10,16 +10,16 @@ using Xunit;
 namespace Spicy.Tests.Spicy
 {
     /// <summary>
-    /// Jobs 1 to 7, played through the console host as a user would, on a fresh data folder each.
+    /// The game's screens, played through the console host as a user would, on a fresh data folder each.
     /// </summary>
-    public class JobTests : IDisposable
+    public class PlayTests : IDisposable
     {
         private readonly TextWriter _console = Console.Out;
         private readonly StringWriter _output = new StringWriter();
 
         private readonly List<PhoneHost> _hosts = new List<PhoneHost>();
 
-        public JobTests()
+        public PlayTests()
         {
             TestSetup.NewDataFolder();
             Console.SetOut(_output);
